@@ -1,0 +1,169 @@
+namespace matrix32mem
+{
+  public class API
+  {
+    public short Init()
+    {
+      return Module1.Init_MatrixAPI(true);
+    }
+
+    public short Release()
+    {
+      return Module1.Release_MatrixAPI();
+    }
+
+    public short Count()
+    {
+      return Module1.Dongle_Count((short) 85);
+    }
+
+    public unsafe short ReadData(int UserCode, int[] data, short count, short dngNr)
+    {
+      // Clamp count to the array length so the copy loop never indexes past the end of data.
+      int length = data.Length;
+      if ((int) count > length)
+        count = (short) length;
+      uint elements = (uint) count;
+      // Four bytes per int. Above 1073741823 elements, shifting would overflow uint, so the size
+      // saturates at uint.MaxValue. For example, a count of 10 gives 40 bytes.
+      uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
+      int* numPtr = (int*) Module1.dm(nBytes);
+      // The driver fills the native buffer. Its status is returned to the caller after the copy
+      // back and the free.
+      short num = Module1.Dongle_ReadData(UserCode, numPtr, count, dngNr, (short) 85);
+      int owner = 0;
+      int num2 = (int) count;
+      // A zero or negative count skips the copy, so data keeps its old contents.
+      if (0 < num2)
+      {
+        do
+        {
+          data[owner] = numPtr[owner];
+          ++owner;
+        }
+        while (owner < num2);
+      }
+      // Runs after the copy, because numPtr is unusable once freed.
+      Module1.delete((void*) numPtr, 4U);
+      return num;
+    }
+
+    public unsafe short ReadDataEx(
+      int UserCode,
+      int[] data,
+      short pos,
+      short count,
+      short dngNr)
+    {
+      int length = data.Length;
+      if ((int) count > length)
+        count = (short) length;
+      uint elements = (uint) count;
+      // Same saturating byte size as in ReadData: count times four, capped at uint.MaxValue.
+      uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
+      int* numPtr = (int*) Module1.dm(nBytes);
+      // Like Dongle_ReadData, but reads count ints starting at pos.
+      short num = Module1.Dongle_ReadDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
+      int index1 = 0;
+      int num2 = (int) count;
+      if (0 < num2)
+      {
+        do
+        {
+          data[index1] = numPtr[index1];
+          ++index1;
+        }
+        while (index1 < num2);
+      }
+      Module1.delete((void*) numPtr, 4U);
+      return num;
+    }
+
+    public unsafe short WriteData(int UserCode, int[] data, short count, short dngNr)
+    {
+      int length = data.Length;
+      // Clamp count to the array length so the copy below stays inside data.
+      if ((int) count > length)
+        count = (short) length;
+      uint elements = (uint) count;
+      uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
+      int* source = (int*) Module1.dm(nBytes);
+      int index = 0;
+      int num1 = (int) count;
+      // The native buffer must be filled before Dongle_WriteData runs, because the dongle receives
+      // only what is copied here.
+      if (0 < num1)
+      {
+        do
+        {
+          source[index] = data[index];
+          ++index;
+        }
+        while (index < num1);
+      }
+      short num2 = Module1.Dongle_WriteData(UserCode, source, count, dngNr, (short) 85);
+      Module1.delete((void*) source, 4U);
+      return num2;
+    }
+
+    public unsafe short WriteDataEx(
+      int UserCode,
+      int[] data,
+      short pos,
+      short count,
+      short dngNr)
+    {
+      int length = data.Length;
+      if ((int) count > length)
+        count = (short) length;
+      uint elements = (uint) count;
+      uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
+      int* numPtr = (int*) Module1.dm(nBytes);
+      int index = 0;
+      int num1 = (int) count;
+      if (0 < num1)
+      {
+        do
+        {
+          numPtr[index] = data[index];
+          ++index;
+        }
+        while (index < num1);
+      }
+      // Writes count ints starting at pos, taken from the buffer just filled.
+      short num3 = Module1.Dongle_WriteDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
+      Module1.delete((void*) numPtr, 4U);
+      return num3;
+    }
+
+    public int VersionAPI()
+    {
+      return Module1.GetVersionAPI();
+    }
+
+    public short MemSize(short dngNr)
+    {
+      return Module1.Dongle_MemSize(dngNr, (short) 85);
+    }
+
+    public int Model(short dngNr)
+    {
+      return Module1.Dongle_Model(dngNr, (short) 85);
+    }
+
+    public int Version(short dngNr)
+    {
+      return Module1.Dongle_Version(dngNr, (short) 85);
+    }
+
+    public int ReadSerNr(int UserCode, int dngNr)
+    {
+      return Module1.Dongle_ReadSerNr(UserCode, (short) dngNr, (short) 85);
+    }
+
+    public short GetKeyFlag(int UserCode, short dngNr)
+    {
+      return Module1.Dongle_GetKeyFlag(UserCode, dngNr, (short) 85);
+    }
+  }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace matrix32mem
+{
+  public class Detect
+  {
+    public short Release()
+    {
+      return Module1.Release_UsbMemDetect();
+    }
+
+    /// <summary>
+    /// Signature of a native callback that receives one pointer argument.
+    /// </summary>
+    public delegate void UsbMemDetectDelegate(IntPtr arg);
+  }
+}

@@ -4,17 +4,17 @@ namespace matrix32mem
   {
     public short Init()
     {
-      return Module1.Init_MatrixAPI(true);
+      return NativeMethods.Init_MatrixAPI(true);
     }
 
     public short Release()
     {
-      return Module1.Release_MatrixAPI();
+      return NativeMethods.Release_MatrixAPI();
     }
 
     public short Count()
     {
-      return Module1.Dongle_Count((short) 85);
+      return NativeMethods.Dongle_Count((short) 85);
     }
 
     public unsafe short ReadData(int UserCode, int[] data, short count, short dngNr)
@@ -27,10 +27,10 @@ namespace matrix32mem
       // Four bytes per int. Above 1073741823 elements, shifting would overflow uint, so the size
       // saturates at uint.MaxValue. For example, a count of 10 gives 40 bytes.
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* numPtr = (int*) Module1.dm(nBytes);
+      int* numPtr = (int*) NativeMethods.@new(nBytes);
       // The driver fills the native buffer. Its status is returned to the caller after the copy
       // back and the free.
-      short num = Module1.Dongle_ReadData(UserCode, numPtr, count, dngNr, (short) 85);
+      short num = NativeMethods.Dongle_ReadData(UserCode, numPtr, count, dngNr, (short) 85);
       int owner = 0;
       int num2 = (int) count;
       // A zero or negative count skips the copy, so data keeps its old contents.
@@ -44,7 +44,7 @@ namespace matrix32mem
         while (owner < num2);
       }
       // Runs after the copy, because numPtr is unusable once freed.
-      Module1.delete((void*) numPtr, 4U);
+      NativeMethods.delete((void*) numPtr, 4U);
       return num;
     }
 
@@ -61,9 +61,9 @@ namespace matrix32mem
       uint elements = (uint) count;
       // Same saturating byte size as in ReadData: count times four, capped at uint.MaxValue.
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* numPtr = (int*) Module1.dm(nBytes);
+      int* numPtr = (int*) NativeMethods.@new(nBytes);
       // Like Dongle_ReadData, but reads count ints starting at pos.
-      short num = Module1.Dongle_ReadDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
+      short num = NativeMethods.Dongle_ReadDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
       int index1 = 0;
       int num2 = (int) count;
       if (0 < num2)
@@ -75,7 +75,7 @@ namespace matrix32mem
         }
         while (index1 < num2);
       }
-      Module1.delete((void*) numPtr, 4U);
+      NativeMethods.delete((void*) numPtr, 4U);
       return num;
     }
 
@@ -87,7 +87,7 @@ namespace matrix32mem
         count = (short) length;
       uint elements = (uint) count;
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* source = (int*) Module1.dm(nBytes);
+      int* source = (int*) NativeMethods.@new(nBytes);
       int index = 0;
       int num1 = (int) count;
       // The native buffer must be filled before Dongle_WriteData runs, because the dongle receives
@@ -101,8 +101,8 @@ namespace matrix32mem
         }
         while (index < num1);
       }
-      short num2 = Module1.Dongle_WriteData(UserCode, source, count, dngNr, (short) 85);
-      Module1.delete((void*) source, 4U);
+      short num2 = NativeMethods.Dongle_WriteData(UserCode, source, count, dngNr, (short) 85);
+      NativeMethods.delete((void*) source, 4U);
       return num2;
     }
 
@@ -118,7 +118,7 @@ namespace matrix32mem
         count = (short) length;
       uint elements = (uint) count;
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* numPtr = (int*) Module1.dm(nBytes);
+      int* numPtr = (int*) NativeMethods.@new(nBytes);
       int index = 0;
       int num1 = (int) count;
       if (0 < num1)
@@ -131,39 +131,39 @@ namespace matrix32mem
         while (index < num1);
       }
       // Writes count ints starting at pos, taken from the buffer just filled.
-      short num3 = Module1.Dongle_WriteDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
-      Module1.delete((void*) numPtr, 4U);
+      short num3 = NativeMethods.Dongle_WriteDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
+      NativeMethods.delete((void*) numPtr, 4U);
       return num3;
     }
 
     public int VersionAPI()
     {
-      return Module1.GetVersionAPI();
+      return NativeMethods.GetVersionAPI();
     }
 
     public short MemSize(short dngNr)
     {
-      return Module1.Dongle_MemSize(dngNr, (short) 85);
+      return NativeMethods.Dongle_MemSize(dngNr, (short) 85);
     }
 
     public int Model(short dngNr)
     {
-      return Module1.Dongle_Model(dngNr, (short) 85);
+      return NativeMethods.Dongle_Model(dngNr, (short) 85);
     }
 
     public int Version(short dngNr)
     {
-      return Module1.Dongle_Version(dngNr, (short) 85);
+      return NativeMethods.Dongle_Version(dngNr, (short) 85);
     }
 
     public int ReadSerNr(int UserCode, int dngNr)
     {
-      return Module1.Dongle_ReadSerNr(UserCode, (short) dngNr, (short) 85);
+      return NativeMethods.Dongle_ReadSerNr(UserCode, (short) dngNr, (short) 85);
     }
 
     public short GetKeyFlag(int UserCode, short dngNr)
     {
-      return Module1.Dongle_GetKeyFlag(UserCode, dngNr, (short) 85);
+      return NativeMethods.Dongle_GetKeyFlag(UserCode, dngNr, (short) 85);
     }
   }
 }

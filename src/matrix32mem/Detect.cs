@@ -6,7 +6,7 @@ namespace matrix32mem
   {
     public short Release()
     {
-      return Module1.Release_UsbMemDetect();
+      return NativeMethods.Release_UsbMemDetect();
     }
 
     /// <summary>

@@ -4,21 +4,21 @@ using CrtImplementationDetails;
 
 namespace matrix32mem
 {
-  internal static unsafe class Module1
+  internal static unsafe class NativeMethods
   {
-    static Module1()
+    static NativeMethods()
     {
       // Registered with the module's uninitializer, so the driver is released when the process
       // exits or the domain unloads.
-      ModuleUninitializer._ModuleUninitializer.AddHandler(new EventHandler(Module1.ReleaseOnUnload));
+      ModuleUninitializer._ModuleUninitializer.AddHandler(new EventHandler(NativeMethods.ReleaseOnUnload));
     }
 
     private static void ReleaseOnUnload(object source, EventArgs arguments)
     {
-      int num = (int) Module1.Release_MatrixAPI();
+      int num = (int) NativeMethods.Release_MatrixAPI();
     }
 
-    internal static void* dm(uint nBytes)
+    internal static void* @new(uint nBytes)
     {
       return (void*) Marshal.AllocHGlobal((IntPtr) nBytes);
     }

@@ -27,25 +27,25 @@ namespace matrix32mem
       // Four bytes per int. Above 1073741823 elements, shifting would overflow uint, so the size
       // saturates at uint.MaxValue. For example, a count of 10 gives 40 bytes.
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* numPtr = (int*) NativeMethods.@new(nBytes);
+      int* buffer = (int*) NativeMethods.@new(nBytes);
       // The driver fills the native buffer. Its status is returned to the caller after the copy
       // back and the free.
-      short num = NativeMethods.Dongle_ReadData(UserCode, numPtr, count, dngNr, (short) 85);
-      int owner = 0;
+      short status = NativeMethods.Dongle_ReadData(UserCode, buffer, count, dngNr, (short) 85);
+      int index = 0;
       int num2 = (int) count;
       // A zero or negative count skips the copy, so data keeps its old contents.
       if (0 < num2)
       {
         do
         {
-          data[owner] = numPtr[owner];
-          ++owner;
+          data[index] = buffer[index];
+          ++index;
         }
-        while (owner < num2);
+        while (index < num2);
       }
-      // Runs after the copy, because numPtr is unusable once freed.
-      NativeMethods.delete((void*) numPtr, 4U);
-      return num;
+      // Runs after the copy, because buffer is unusable once freed.
+      NativeMethods.delete((void*) buffer, 4U);
+      return status;
     }
 
     public unsafe short ReadDataEx(
@@ -61,22 +61,22 @@ namespace matrix32mem
       uint elements = (uint) count;
       // Same saturating byte size as in ReadData: count times four, capped at uint.MaxValue.
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* numPtr = (int*) NativeMethods.@new(nBytes);
+      int* buffer = (int*) NativeMethods.@new(nBytes);
       // Like Dongle_ReadData, but reads count ints starting at pos.
-      short num = NativeMethods.Dongle_ReadDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
-      int index1 = 0;
+      short status = NativeMethods.Dongle_ReadDataEx(UserCode, buffer, pos, count, dngNr, (short) 85);
+      int index = 0;
       int num2 = (int) count;
       if (0 < num2)
       {
         do
         {
-          data[index1] = numPtr[index1];
-          ++index1;
+          data[index] = buffer[index];
+          ++index;
         }
-        while (index1 < num2);
+        while (index < num2);
       }
-      NativeMethods.delete((void*) numPtr, 4U);
-      return num;
+      NativeMethods.delete((void*) buffer, 4U);
+      return status;
     }
 
     public unsafe short WriteData(int UserCode, int[] data, short count, short dngNr)
@@ -87,7 +87,7 @@ namespace matrix32mem
         count = (short) length;
       uint elements = (uint) count;
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* source = (int*) NativeMethods.@new(nBytes);
+      int* buffer = (int*) NativeMethods.@new(nBytes);
       int index = 0;
       int num1 = (int) count;
       // The native buffer must be filled before Dongle_WriteData runs, because the dongle receives
@@ -96,14 +96,14 @@ namespace matrix32mem
       {
         do
         {
-          source[index] = data[index];
+          buffer[index] = data[index];
           ++index;
         }
         while (index < num1);
       }
-      short num2 = NativeMethods.Dongle_WriteData(UserCode, source, count, dngNr, (short) 85);
-      NativeMethods.delete((void*) source, 4U);
-      return num2;
+      short status = NativeMethods.Dongle_WriteData(UserCode, buffer, count, dngNr, (short) 85);
+      NativeMethods.delete((void*) buffer, 4U);
+      return status;
     }
 
     public unsafe short WriteDataEx(
@@ -118,22 +118,22 @@ namespace matrix32mem
         count = (short) length;
       uint elements = (uint) count;
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
-      int* numPtr = (int*) NativeMethods.@new(nBytes);
+      int* buffer = (int*) NativeMethods.@new(nBytes);
       int index = 0;
       int num1 = (int) count;
       if (0 < num1)
       {
         do
         {
-          numPtr[index] = data[index];
+          buffer[index] = data[index];
           ++index;
         }
         while (index < num1);
       }
       // Writes count ints starting at pos, taken from the buffer just filled.
-      short num3 = NativeMethods.Dongle_WriteDataEx(UserCode, numPtr, pos, count, dngNr, (short) 85);
-      NativeMethods.delete((void*) numPtr, 4U);
-      return num3;
+      short status = NativeMethods.Dongle_WriteDataEx(UserCode, buffer, pos, count, dngNr, (short) 85);
+      NativeMethods.delete((void*) buffer, 4U);
+      return status;
     }
 
     public int VersionAPI()

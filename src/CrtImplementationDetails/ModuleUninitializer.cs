@@ -26,9 +26,9 @@ namespace CrtImplementationDetails
       {
         Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
         // Prepares the handler ahead of time so it can run during unload without needing JIT work.
-        RuntimeHelpers.PrepareDelegate((Delegate) handler);
+        RuntimeHelpers.PrepareDelegate(handler);
         // The base class is a Stack, so handlers run in reverse order of registration.
-        this.Push((object) handler);
+        this.Push(handler);
       }
       finally
       {
@@ -75,7 +75,7 @@ namespace CrtImplementationDetails
         }
         finally
         {
-          IDisposable disposable = (object) enumerator as IDisposable;
+          IDisposable disposable = enumerator as IDisposable;
           if (disposable != null)
             disposable.Dispose();
         }

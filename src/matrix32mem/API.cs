@@ -21,7 +21,7 @@ namespace matrix32mem
     {
       // Clamp count to the array length so the copy loop never indexes past the end of data.
       int length = data.Length;
-      if ((int) count > length)
+      if (count > length)
         count = (short) length;
       uint elements = (uint) count;
       // Four bytes per int. Above 1073741823 elements, shifting would overflow uint, so the size
@@ -32,19 +32,18 @@ namespace matrix32mem
       // back and the free.
       short status = NativeMethods.Dongle_ReadData(UserCode, buffer, count, dngNr, (short) 85);
       int index = 0;
-      int num2 = (int) count;
       // A zero or negative count skips the copy, so data keeps its old contents.
-      if (0 < num2)
+      if (0 < count)
       {
         do
         {
           data[index] = buffer[index];
           ++index;
         }
-        while (index < num2);
+        while (index < count);
       }
       // Runs after the copy, because buffer is unusable once freed.
-      NativeMethods.delete((void*) buffer, 4U);
+      NativeMethods.delete(buffer, 4U);
       return status;
     }
 
@@ -56,7 +55,7 @@ namespace matrix32mem
       short dngNr)
     {
       int length = data.Length;
-      if ((int) count > length)
+      if (count > length)
         count = (short) length;
       uint elements = (uint) count;
       // Same saturating byte size as in ReadData: count times four, capped at uint.MaxValue.
@@ -65,17 +64,16 @@ namespace matrix32mem
       // Like Dongle_ReadData, but reads count ints starting at pos.
       short status = NativeMethods.Dongle_ReadDataEx(UserCode, buffer, pos, count, dngNr, (short) 85);
       int index = 0;
-      int num2 = (int) count;
-      if (0 < num2)
+      if (0 < count)
       {
         do
         {
           data[index] = buffer[index];
           ++index;
         }
-        while (index < num2);
+        while (index < count);
       }
-      NativeMethods.delete((void*) buffer, 4U);
+      NativeMethods.delete(buffer, 4U);
       return status;
     }
 
@@ -83,26 +81,25 @@ namespace matrix32mem
     {
       int length = data.Length;
       // Clamp count to the array length so the copy below stays inside data.
-      if ((int) count > length)
+      if (count > length)
         count = (short) length;
       uint elements = (uint) count;
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
       int* buffer = (int*) NativeMethods.@new(nBytes);
       int index = 0;
-      int num1 = (int) count;
       // The native buffer must be filled before Dongle_WriteData runs, because the dongle receives
       // only what is copied here.
-      if (0 < num1)
+      if (0 < count)
       {
         do
         {
           buffer[index] = data[index];
           ++index;
         }
-        while (index < num1);
+        while (index < count);
       }
       short status = NativeMethods.Dongle_WriteData(UserCode, buffer, count, dngNr, (short) 85);
-      NativeMethods.delete((void*) buffer, 4U);
+      NativeMethods.delete(buffer, 4U);
       return status;
     }
 
@@ -114,25 +111,24 @@ namespace matrix32mem
       short dngNr)
     {
       int length = data.Length;
-      if ((int) count > length)
+      if (count > length)
         count = (short) length;
       uint elements = (uint) count;
       uint nBytes = elements > 1073741823U ? uint.MaxValue : elements << 2;
       int* buffer = (int*) NativeMethods.@new(nBytes);
       int index = 0;
-      int num1 = (int) count;
-      if (0 < num1)
+      if (0 < count)
       {
         do
         {
           buffer[index] = data[index];
           ++index;
         }
-        while (index < num1);
+        while (index < count);
       }
       // Writes count ints starting at pos, taken from the buffer just filled.
       short status = NativeMethods.Dongle_WriteDataEx(UserCode, buffer, pos, count, dngNr, (short) 85);
-      NativeMethods.delete((void*) buffer, 4U);
+      NativeMethods.delete(buffer, 4U);
       return status;
     }
 

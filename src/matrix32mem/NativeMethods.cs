@@ -15,7 +15,7 @@ namespace matrix32mem
 
     private static void ReleaseOnUnload(object source, EventArgs arguments)
     {
-      int num = (int) NativeMethods.Release_MatrixAPI();
+      NativeMethods.Release_MatrixAPI();
     }
 
     internal static void* @new(uint nBytes)

@@ -17,9 +17,9 @@ internal static class Program
     for (short dngNr = 1; dngNr <= count; ++dngNr)
       Console.WriteLine("Dongle " + dngNr + ": serial " + api.ReadSerNr(UserCode, dngNr) + ", model " + api.Model(dngNr) + ", version " + api.Version(dngNr) + ", memory " + api.MemSize(dngNr));
     int[] data = Array.ConvertAll(args, int.Parse);
-    Console.WriteLine("WriteData: " + api.WriteData(UserCode, data, (short) data.Length, (short) 1));
+    Console.WriteLine("WriteData: " + api.WriteData(UserCode, data, (short) data.Length, 1));
     int[] read = new int[data.Length];
-    Console.WriteLine("ReadData: " + api.ReadData(UserCode, read, (short) read.Length, (short) 1) + ", values " + string.Join(" ", read));
+    Console.WriteLine("ReadData: " + api.ReadData(UserCode, read, (short) read.Length, 1) + ", values " + string.Join(" ", read));
     Console.WriteLine("Release: " + api.Release());
   }
 }

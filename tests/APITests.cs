@@ -45,21 +45,21 @@ namespace matrix32mem.Tests
     [Fact]
     public void WriteThenReadBack()
     {
-      Assert.Equal((short) 3, this.api.WriteData(UserCode, new int[] { 1, 2, 3 }, (short) 3, (short) 1));
+      Assert.Equal((short) 3, this.api.WriteData(UserCode, new int[] { 1, 2, 3 }, 3, 1));
       int[] data = new int[3];
-      Assert.Equal((short) 3, this.api.ReadData(UserCode, data, (short) 3, (short) 1));
+      Assert.Equal((short) 3, this.api.ReadData(UserCode, data, 3, 1));
       Assert.Equal(new int[] { 1, 2, 3 }, data);
     }
 
     [Fact]
     public void WriteThenReadBackFromPosition()
     {
-      Assert.Equal((short) 2, this.api.WriteDataEx(UserCode, new int[] { 7, 8 }, (short) 10, (short) 2, (short) 2));
+      Assert.Equal((short) 2, this.api.WriteDataEx(UserCode, new int[] { 7, 8 }, 10, 2, 2));
       int[] data = new int[2];
-      Assert.Equal((short) 2, this.api.ReadDataEx(UserCode, data, (short) 10, (short) 2, (short) 2));
+      Assert.Equal((short) 2, this.api.ReadDataEx(UserCode, data, 10, 2, 2));
       Assert.Equal(new int[] { 7, 8 }, data);
       int[] whole = new int[12];
-      this.api.ReadData(UserCode, whole, (short) 12, (short) 2);
+      this.api.ReadData(UserCode, whole, 12, 2);
       Assert.Equal(new int[] { 7, 8 }, whole[10..]);
     }
 
@@ -72,9 +72,9 @@ namespace matrix32mem.Tests
     [Fact]
     public void MemSizeModelAndVersion()
     {
-      Assert.Equal((short) 64, this.api.MemSize((short) 2));
-      Assert.Equal(4, this.api.Model((short) 2));
-      Assert.Equal(220, this.api.Version((short) 2));
+      Assert.Equal((short) 64, this.api.MemSize(2));
+      Assert.Equal(4, this.api.Model(2));
+      Assert.Equal(220, this.api.Version(2));
     }
 
     [Fact]
@@ -86,7 +86,7 @@ namespace matrix32mem.Tests
     [Fact]
     public void GetKeyFlag()
     {
-      Assert.Equal((short) 0, this.api.GetKeyFlag(UserCode, (short) 1));
+      Assert.Equal((short) 0, this.api.GetKeyFlag(UserCode, 1));
     }
 
     [Fact]
@@ -100,9 +100,9 @@ namespace matrix32mem.Tests
     [Fact]
     public void CountLargerThanArrayIsCutToItsLength()
     {
-      Assert.Equal((short) 3, this.api.WriteData(UserCode, new int[] { 4, 5, 6 }, (short) 10, (short) 1));
+      Assert.Equal((short) 3, this.api.WriteData(UserCode, new int[] { 4, 5, 6 }, 10, 1));
       int[] data = new int[2];
-      Assert.Equal((short) 2, this.api.ReadDataEx(UserCode, data, (short) 1, (short) 10, (short) 1));
+      Assert.Equal((short) 2, this.api.ReadDataEx(UserCode, data, 1, 10, 1));
       Assert.Equal(new int[] { 5, 6 }, data);
     }
 
@@ -110,14 +110,14 @@ namespace matrix32mem.Tests
     public void NegativeCountLeavesArrayAndReturnsDriverStatus()
     {
       int[] data = new int[] { 9, 9 };
-      Assert.True(this.api.ReadData(UserCode, data, (short) -1, (short) 1) < 0);
+      Assert.True(this.api.ReadData(UserCode, data, -1, 1) < 0);
       Assert.Equal(new int[] { 9, 9 }, data);
     }
 
     [Fact]
     public void WrongUserCodeReachesCaller()
     {
-      Assert.True(this.api.ReadData(UserCode + 1, new int[1], (short) 1, (short) 1) < 0);
+      Assert.True(this.api.ReadData(UserCode + 1, new int[1], 1, 1) < 0);
     }
   }
 }
